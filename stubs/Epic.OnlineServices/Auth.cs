@@ -85,28 +85,27 @@ namespace Epic.OnlineServices.Auth
         {
             var credentials = options.Credentials;
             var info = new LoginCallbackInfo { ClientData = clientData, ResultCode = Result.InvalidAuth };
+            Account account = null;
             if (credentials.Type == LoginCredentialType.ExternalAuth)
             {
                 var login = $"{credentials.ExternalType}:{credentials.Token}";
-                var account = Account.Find(a => a.Login == login);
+                account = Account.Find(a => a.Login == login);
                 if (account == null)
                 {
                     info.ResultCode = Result.InvalidUser;
-                    info.ContinuanceToken = new ContinuanceToken
-                        { ExternalLogin = login, DisplayName = credentials.Token };
-                }
-                else
-                {
-                    info.ResultCode = LogIn(account, out var id);
-                    info.LocalUserId = id;
+                    info.ContinuanceToken = new ContinuanceToken { ExternalLogin = login, DisplayName = credentials.Token };
                 }
             }
             else if (!string.IsNullOrEmpty(credentials.Token))
             {
-                var account = Account.Find(a => a.Login == credentials.Token) ??
-                              Account.Create(credentials.Token, credentials.Token);
-                info.ResultCode = LogIn(account, out var id);
-                info.LocalUserId = id;
+                account = Account.Find(a => a.Login == credentials.Token) ??
+                          Account.Create(credentials.Token, credentials.Token);
+            }
+
+            if (account != null)
+            {
+                info.ResultCode = Result.Success;
+                info.LocalUserId = LogIn(account);
             }
 
             _platform.Deliver("Auth", "Login", info.ResultCode, () => completionDelegate(info));
@@ -124,8 +123,8 @@ namespace Epic.OnlineServices.Auth
             {
                 var account = Account.Find(a => a.Login == token.ExternalLogin) ??
                               Account.Create(token.ExternalLogin, token.DisplayName);
-                info.ResultCode = LogIn(account, out var id);
-                info.LocalUserId = id;
+                info.ResultCode = Result.Success;
+                info.LocalUserId = LogIn(account);
             }
 
             _platform.Deliver("Auth", "LinkAccount", info.ResultCode, () => completionDelegate(info));
@@ -149,12 +148,11 @@ namespace Epic.OnlineServices.Auth
             _platform.Deliver("Auth", "Logout", info.ResultCode, () => completionDelegate(info));
         }
 
-        private Result LogIn(Account account, out EpicAccountId id)
+        private EpicAccountId LogIn(Account account)
         {
             account.AccessToken = Guid.NewGuid().ToString("N");
             _platform.LoggedIn.Add(account);
-            id = account.Id;
-            return Result.Success;
+            return account.Id;
         }
     }
 }
