@@ -72,8 +72,8 @@ namespace Epic.OnlineServices
 
         public static Account Find(Func<Account, bool> match) => All.FirstOrDefault(match);
 
-        public static Account FindById(EpicAccountId id) =>
-            id == null || !id.IsValid() ? null : Find(a => a.Id.Value == id.Value);
+        public static Account FindById(string epicAccountId) =>
+            string.IsNullOrEmpty(epicAccountId) ? null : Find(a => a.Id.Value == epicAccountId);
 
         public static Account Create(string login, string displayName)
         {

@@ -37,16 +37,10 @@ namespace Epic.OnlineServices.CustomInvites
 
     public class CustomInvitesInterface
     {
-        private readonly PlatformInterface _platform;
         private readonly Dictionary<ulong, (object clientData, Action<OnCustomInviteAcceptedCallbackInfo> notify)>
             _handlers = new Dictionary<ulong, (object, Action<OnCustomInviteAcceptedCallbackInfo>)>();
         private readonly HashSet<string> _accepted = new HashSet<string>();
         private ulong _lastHandle;
-
-        internal CustomInvitesInterface(PlatformInterface platform)
-        {
-            _platform = platform;
-        }
 
         /// <summary>
         /// Stand-in only: the local player accepts a friend's invite. Every handler of a live platform
@@ -79,7 +73,7 @@ namespace Epic.OnlineServices.CustomInvites
         /// </summary>
         public static string CurrentInvite(string epicAccountId)
         {
-            return Account.Find(a => a.Id.Value == epicAccountId)?.Invite;
+            return Account.FindById(epicAccountId)?.Invite;
         }
 
         public ulong AddNotifyCustomInviteAccepted(AddNotifyCustomInviteAcceptedOptions options, object clientData,

@@ -45,7 +45,7 @@ namespace Epic.OnlineServices.Ecom
         /// </summary>
         public static void GrantOwnership(string epicAccountId, string catalogItemId)
         {
-            Account.Find(a => a.Id.Value == epicAccountId).OwnedItems.Add(catalogItemId);
+            Account.FindById(epicAccountId).OwnedItems.Add(catalogItemId);
         }
 
         public void QueryOwnership(QueryOwnershipOptions options, object clientData,

@@ -53,7 +53,7 @@ namespace Epic.OnlineServices.Platform
         {
             _auth = new AuthInterface(this);
             _connect = new ConnectInterface(this);
-            _customInvites = new CustomInvitesInterface(this);
+            _customInvites = new CustomInvitesInterface();
             _ecom = new EcomInterface(this);
             _ui = new UIInterface(this);
             _userInfo = new UserInfoInterface(this);
@@ -118,7 +118,7 @@ namespace Epic.OnlineServices.Platform
 
         internal Account LoggedInAccount(EpicAccountId id)
         {
-            var account = Account.FindById(id);
+            var account = Account.FindById(id?.Value);
             return account != null && LoggedIn.Contains(account) ? account : null;
         }
 

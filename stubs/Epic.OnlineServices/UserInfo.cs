@@ -43,7 +43,7 @@ namespace Epic.OnlineServices.UserInfo
         public void QueryUserInfo(QueryUserInfoOptions options, object clientData,
             Action<QueryUserInfoCallbackInfo> completionDelegate)
         {
-            var target = Account.FindById(options.TargetUserId);
+            var target = Account.FindById(options.TargetUserId?.Value);
             var result = _platform.LoggedInAccount(options.LocalUserId) == null ? Result.InvalidUser
                 : target == null ? Result.NotFound
                 : Result.Success;
@@ -58,7 +58,7 @@ namespace Epic.OnlineServices.UserInfo
 
         public Result CopyUserInfo(CopyUserInfoOptions options, out UserInfoData outUserInfo)
         {
-            var target = Account.FindById(options.TargetUserId);
+            var target = Account.FindById(options.TargetUserId?.Value);
             outUserInfo = target != null && _queried.Contains(target)
                 ? new UserInfoData { UserId = target.Id, DisplayName = target.DisplayName }
                 : null;
