@@ -240,6 +240,8 @@ namespace Fennelia.SocialPlatforms.EGS
                     {
                         if (logoutCallbackInto.ResultCode == Result.Success)
                         {
+                            _data = null;
+                            _localProductUser = null;
                             logoutAsync.Complete(true);
                         }
                         else if (Common.IsOperationComplete(logoutCallbackInto.ResultCode))

@@ -246,14 +246,14 @@ namespace Fennelia.SocialPlatforms.EGS
             var returnAsync = new Async<bool>();
             _eosManager.Logout().Wait(success =>
           {
-              // The caller's Async completes before IsLoggedIn changes, so a continuation that
-              // runs immediately still sees the user as logged in.
-              returnAsync.Complete(success);
+              // IsLoggedIn changes before the caller's Async completes, so a continuation sees the
+              // user as logged out.
               if (success)
               {
                   IsLoggedIn = false;
                   OnAuthenticationChanged.SafeInvoke();
               }
+              returnAsync.Complete(success);
           });
 
             return returnAsync;

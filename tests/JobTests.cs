@@ -87,10 +87,19 @@ namespace Fennelia.Tests
             var changes = 0;
             host.Wrapper.OnAuthenticationChanged += () => changes++;
 
-            Assert.True(host.Await(host.Wrapper.Logout()));
-            Assert.False(host.Wrapper.IsLoggedIn);
+            var userId = host.Wrapper.UserId;
+            var loggedInWhenDone = true;
+            var logout = host.Wrapper.Logout();
+            logout.Wait(_ => loggedInWhenDone = host.Wrapper.IsLoggedIn);
+
+            Assert.True(host.Await(logout));
+            Assert.False(loggedInWhenDone);
             Assert.Equal(1, changes);
             Assert.Throws<InvalidOperationException>(() => host.Wrapper.Logout());
+
+            host.Social.SetAsJoinable("after-logout");
+            Assert.True(host.Logged("Error setting custom invite as joinable."));
+            Assert.NotEqual("after-logout", CustomInvitesInterface.CurrentInvite(userId));
         }
 
         [Fact]
