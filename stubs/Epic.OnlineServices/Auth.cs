@@ -61,8 +61,6 @@ namespace Epic.OnlineServices.Auth
     public class LogoutCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
-        public EpicAccountId LocalUserId { get; set; }
     }
 
     public class LinkAccountCallbackInfo
@@ -142,7 +140,6 @@ namespace Epic.OnlineServices.Auth
             var account = _platform.LoggedInAccount(options.LocalUserId);
             var info = new LogoutCallbackInfo
             {
-                ClientData = clientData, LocalUserId = options.LocalUserId,
                 ResultCode = account != null && _platform.LoggedIn.Remove(account) ? Result.Success : Result.NotFound
             };
             _platform.Deliver("Auth", "Logout", info.ResultCode, () => completionDelegate(info));

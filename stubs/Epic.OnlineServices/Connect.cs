@@ -24,7 +24,6 @@ namespace Epic.OnlineServices.Connect
     public class LoginCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
         public ProductUserId LocalUserId { get; set; }
         public ContinuanceToken ContinuanceToken { get; set; }
     }
@@ -32,7 +31,6 @@ namespace Epic.OnlineServices.Connect
     public class CreateUserCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
         public ProductUserId LocalUserId { get; set; }
     }
 
@@ -51,7 +49,7 @@ namespace Epic.OnlineServices.Connect
             var account = credentials.Type == ExternalCredentialType.Epic && !string.IsNullOrEmpty(credentials.Token)
                 ? Account.Find(a => a.AccessToken == credentials.Token)
                 : null;
-            var info = new LoginCallbackInfo { ClientData = clientData, ResultCode = Result.InvalidAuth };
+            var info = new LoginCallbackInfo { ResultCode = Result.InvalidAuth };
             if (account?.ProductUser != null)
             {
                 info.ResultCode = Result.Success;
@@ -69,7 +67,7 @@ namespace Epic.OnlineServices.Connect
         public void CreateUser(CreateUserOptions options, object clientData, Action<CreateUserCallbackInfo> completionDelegate)
         {
             var account = options.ContinuanceToken?.Account;
-            var info = new CreateUserCallbackInfo { ClientData = clientData, ResultCode = Result.InvalidParameters };
+            var info = new CreateUserCallbackInfo { ResultCode = Result.InvalidParameters };
             if (account != null)
             {
                 account.ProductUser ??= new ProductUserId { Value = Guid.NewGuid().ToString("N") };

@@ -14,7 +14,6 @@ namespace Epic.OnlineServices.CustomInvites
 
     public class OnCustomInviteAcceptedCallbackInfo
     {
-        public object ClientData { get; set; }
         public ProductUserId TargetUserId { get; set; }
         public ProductUserId LocalUserId { get; set; }
         public string CustomInviteId { get; set; }
@@ -37,8 +36,8 @@ namespace Epic.OnlineServices.CustomInvites
 
     public class CustomInvitesInterface
     {
-        private readonly Dictionary<ulong, (object clientData, Action<OnCustomInviteAcceptedCallbackInfo> notify)>
-            _handlers = new Dictionary<ulong, (object, Action<OnCustomInviteAcceptedCallbackInfo>)>();
+        private readonly Dictionary<ulong, Action<OnCustomInviteAcceptedCallbackInfo>> _handlers =
+            new Dictionary<ulong, Action<OnCustomInviteAcceptedCallbackInfo>>();
         private readonly HashSet<string> _accepted = new HashSet<string>();
         private ulong _lastHandle;
 
@@ -52,11 +51,11 @@ namespace Epic.OnlineServices.CustomInvites
             foreach (var platform in PlatformInterface.Live)
             {
                 var invites = platform.GetCustomInvitesInterface();
-                foreach (var (clientData, notify) in invites._handlers.Values)
+                foreach (var notify in invites._handlers.Values)
                 {
                     var info = new OnCustomInviteAcceptedCallbackInfo
                     {
-                        ClientData = clientData, LocalUserId = platform.ConnectUser,
+                        LocalUserId = platform.ConnectUser,
                         CustomInviteId = Guid.NewGuid().ToString("N"), Payload = payload
                     };
                     invites._accepted.Add(info.CustomInviteId);
@@ -79,7 +78,7 @@ namespace Epic.OnlineServices.CustomInvites
         public ulong AddNotifyCustomInviteAccepted(AddNotifyCustomInviteAcceptedOptions options, object clientData,
             Action<OnCustomInviteAcceptedCallbackInfo> notificationFn)
         {
-            _handlers[++_lastHandle] = (clientData, notificationFn);
+            _handlers[++_lastHandle] = notificationFn;
             return _lastHandle;
         }
 

@@ -14,7 +14,6 @@ namespace Epic.OnlineServices.Ecom
 
     public class ItemOwnership
     {
-        public string Id { get; set; }
         public OwnershipStatus OwnershipStatus { get; set; }
     }
 
@@ -27,7 +26,6 @@ namespace Epic.OnlineServices.Ecom
     public class QueryOwnershipCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
         public ItemOwnership[] ItemOwnership { get; set; }
     }
 
@@ -54,13 +52,11 @@ namespace Epic.OnlineServices.Ecom
             var account = _platform.LoggedInAccount(options.LocalUserId);
             var info = new QueryOwnershipCallbackInfo
             {
-                ClientData = clientData,
                 ResultCode = account == null ? Result.InvalidUser : Result.Success,
                 ItemOwnership = account == null
                     ? new ItemOwnership[0]
                     : options.CatalogItemIds.Select(id => new ItemOwnership
                     {
-                        Id = id,
                         OwnershipStatus = account.OwnedItems.Contains(id) ? OwnershipStatus.Owned : OwnershipStatus.NotOwned
                     }).ToArray()
             };

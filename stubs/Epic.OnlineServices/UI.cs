@@ -12,7 +12,6 @@ namespace Epic.OnlineServices.UI
     public class ShowFriendsCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
     }
 
     public class UIInterface
@@ -28,7 +27,6 @@ namespace Epic.OnlineServices.UI
         {
             var info = new ShowFriendsCallbackInfo
             {
-                ClientData = clientData,
                 ResultCode = _platform.LoggedInAccount(options.LocalUserId) == null ? Result.InvalidUser : Result.Success
             };
             _platform.Deliver("UI", "ShowFriends", info.ResultCode, () => completionDelegate(info));

@@ -15,7 +15,6 @@ namespace Epic.OnlineServices.UserInfo
     public class QueryUserInfoCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
     }
 
     public class CopyUserInfoOptions
@@ -52,7 +51,7 @@ namespace Epic.OnlineServices.UserInfo
                 _queried.Add(target);
             }
 
-            var info = new QueryUserInfoCallbackInfo { ClientData = clientData, ResultCode = result };
+            var info = new QueryUserInfoCallbackInfo { ResultCode = result };
             _platform.Deliver("UserInfo", "QueryUserInfo", result, () => completionDelegate(info));
         }
 
