@@ -234,20 +234,20 @@ namespace Fennelia.SocialPlatforms.EGS
             _platformInterface.GetAuthInterface().Logout(
                 new Epic.OnlineServices.Auth.LogoutOptions { LocalUserId = UserId },
                 null,
-                logoutCallbackInto =>
+                logoutCallbackInfo =>
                 {
                     _taskProcessor.WaitForMainThread().Wait(() =>
                     {
-                        if (logoutCallbackInto.ResultCode == Result.Success)
+                        if (logoutCallbackInfo.ResultCode == Result.Success)
                         {
                             _data = null;
                             _localProductUser = null;
                             logoutAsync.Complete(true);
                         }
-                        else if (Common.IsOperationComplete(logoutCallbackInto.ResultCode))
+                        else if (Common.IsOperationComplete(logoutCallbackInfo.ResultCode))
                         {
                             Debug.LogError("Logout EGS Account Failed. Result Code:" +
-                                           logoutCallbackInto.ResultCode);
+                                           logoutCallbackInfo.ResultCode);
                             logoutAsync.Complete(false);
                         }
                     });
