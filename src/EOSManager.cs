@@ -390,9 +390,9 @@ namespace Fennelia.SocialPlatforms.EGS
                             cb.Wait(successTuple =>
                             {
                                 Debug.Log(
-                                    $"Could not find a connected connect product user. So we created a new one and got success: {successTuple.Item1}");
-                                _localProductUser = successTuple.Item2;
-                                returnAsync.Complete(successTuple.Item1);
+                                    $"Could not find a connected connect product user. So we created a new one and got success: {successTuple.success}");
+                                _localProductUser = successTuple.productId;
+                                returnAsync.Complete(successTuple.success);
                             });
                         }
                         else if (loginCallbackInfo.ResultCode == Result.Success)
