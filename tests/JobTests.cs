@@ -16,12 +16,12 @@ using Xunit;
 namespace Fennelia.Tests
 {
     /// <summary>
-    /// One test a job of PLAN.md (J1 to J11), each with the mistakes its code checks.
+    /// One test a job of the module, each with the mistakes its code checks.
     /// </summary>
     public class JobTests
     {
         [Fact]
-        public void J1_DefaultLoginTakesTheCommandLine()
+        public void DefaultLoginTakesTheCommandLine()
         {
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
             foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "Example.dll"), "-AUTH_TYPE=exchangecode", "-AUTH_PASSWORD=tester" })
@@ -38,7 +38,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J1_NoPasswordOrNoProductIdLeavesItLoggedOut()
+        public void NoPasswordOrNoProductIdLeavesItLoggedOut()
         {
             using (var host = new Host())
             {
@@ -57,7 +57,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J2_ExternalLoginLinksOnceThenLogsIn()
+        public void ExternalLoginLinksOnceThenLogsIn()
         {
             using var host = new Host();
             var token = Guid.NewGuid().ToString("N");
@@ -80,7 +80,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J3_LogoutLogsOutAndThrowsWhenLoggedOut()
+        public void LogoutLogsOutAndThrowsWhenLoggedOut()
         {
             using var host = new Host();
             host.LogIn();
@@ -103,7 +103,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J4_DlcIsInstalledWhenTheMappedItemIsOwned()
+        public void DlcIsInstalledWhenTheMappedItemIsOwned()
         {
             using var host = new Host();
             host.LogIn();
@@ -120,7 +120,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J5_JoinableAndOverlaySetTheInviteOfTheConnectUser()
+        public void JoinableAndOverlaySetTheInviteOfTheConnectUser()
         {
             using var host = new Host();
             host.Social.SetAsJoinable("too-early");
@@ -139,7 +139,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J6_AcceptedInviteReachesTheGameEvenWhenFinalizeFails()
+        public void AcceptedInviteReachesTheGameEvenWhenFinalizeFails()
         {
             using var host = new Host();
             string accepted = null;
@@ -159,7 +159,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J7_SocialIdentityComesFromEpicOnlyWhenLoggedIn()
+        public void SocialIdentityComesFromEpicOnlyWhenLoggedIn()
         {
             using var host = new Host();
             var social = host.Social;
@@ -187,7 +187,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J8_LinkManagerLinksOnlyWithAStoredLink()
+        public void LinkManagerLinksOnlyWithAStoredLink()
         {
             var social = new LinkableSocialManager();
             var linkManager = new EpicLinkManager(social);
@@ -203,7 +203,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J9_BuildSettingsAreEncryptedAndTheFirstMappingWins()
+        public void BuildSettingsAreEncryptedAndTheFirstMappingWins()
         {
             var asset = ScriptableObject.CreateInstance<UnityEpicBuildSettings>();
             asset.Settings = new SerializedEpicSettings
@@ -224,7 +224,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J10_SdkLogReachesTheConsoleAtTheSetLevel()
+        public void SdkLogReachesTheConsoleAtTheSetLevel()
         {
             using (var host = new Host(settings => settings.LogLevel = LogLevel.Warning))
             {
@@ -241,7 +241,7 @@ namespace Fennelia.Tests
         }
 
         [Fact]
-        public void J11_PlatformTicksEveryTenthOfASecondAndShutsDownOnce()
+        public void PlatformTicksEveryTenthOfASecondAndShutsDownOnce()
         {
             var host = new Host();
             host.Frames(1, 0.06f);
